@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Kofax.Eclipse.Base;
 using CB.Common;
 using CB_DocuShare.DocuShare;
@@ -432,10 +433,11 @@ namespace LannoRen._3
                         throw new Exception("Express index field '" + kvp.Value + "', as defined in the export setup dialog box, does not exist.");
                     }
                 }
+                result = true;
             }
             finally
             {
-                // After a successful loop result is true and the connection stays open for
+                // After a successful check result is true and the connection stays open for
                 // Release; it is closed in EndRelease.
                 if (!result)
                 {
@@ -443,8 +445,6 @@ namespace LannoRen._3
                 }
             }
 
-            // With no non-empty mappings the loop never runs, result stays false and the
-            // connection is closed here even though the method reports success.
             return true;
         }
 
@@ -479,6 +479,43 @@ namespace LannoRen._3
         }
 
         #endregion
+
+        /// <summary>
+        /// lets the user pick a collection of the server; false when cancelled or failed
+        /// </summary>
+        internal static bool BrowseCollection(string logDirectory, string url, string userName, string password, string domain, string currentCollection, out string collection, out string collectionId)
+        {
+            collection = collectionId = null;
+            IDictionary<string, string> collections;
+            try
+            {
+                m_DocuShare.Open(logDirectory, new Uri(url), userName, password, domain, true);
+                collections = m_DocuShare.GetCollections();
+            }
+            finally
+            {
+                m_DocuShare.Close();
+            }
+
+            using (Form picker = new Form { Text = StringId + " collections", StartPosition = FormStartPosition.CenterScreen })
+            using (ListBox list = new ListBox { Dock = DockStyle.Fill, DisplayMember = "Value" })
+            using (Button ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK })
+            {
+                list.Items.AddRange(collections.Cast<object>().ToArray());
+                list.SelectedItem = collections.FirstOrDefault(kvp => kvp.Value == currentCollection);
+                list.DoubleClick += (sender, e) => picker.DialogResult = DialogResult.OK;
+                picker.Controls.AddRange(new Control[] { list, ok });
+                picker.AcceptButton = ok;
+                if (DialogResult.OK != picker.ShowDialog() || null == list.SelectedItem)
+                {
+                    return false;
+                }
+                KeyValuePair<string, string> pick = (KeyValuePair<string, string>)list.SelectedItem;
+                collection = pick.Value;
+                collectionId = pick.Key;
+                return true;
+            }
+        }
 
         #region ICbProductInfo Members
 
