@@ -65,9 +65,8 @@ public class ConnectorTests
     {
         Assert.StartsWith("0 Exported 2 documents.", Run("export", Settings()));
         string year = DateTime.Now.Year + "_";
-        Assert.Contains("collection\tCollection-1\ntype\tDoc\ntitle\tb_" + year + "01_2_" + year + "7_13.12.2026\n", File.ReadAllText(Dir + "/Document-1/properties.txt"));
-        Assert.Contains("prop.no\t7\nprop.day\t2026-12-13\n", File.ReadAllText(Dir + "/Document-1/properties.txt"));
-        Assert.Contains("title\tb_" + year + "02_2_" + year + "8_\nfile", File.ReadAllText(Dir + "/Document-2/properties.txt"));
+        Assert.Matches("collection\tCollection-1\ntype\tDoc\ntitle\tb_" + year + "01_2_" + year + "7_13.12.2026\nfile.*\nprop.no\t7\nprop.day\t2026-12-13\n", File.ReadAllText(Dir + "/Document-1/properties.txt"));
+        Assert.Matches("title\tb_" + year + "02_2_" + year + "8_\nfile.*\nprop.no\t8\nprop.day\t\n", File.ReadAllText(Dir + "/Document-2/properties.txt"));
         Bitmap image = new Bitmap(Directory.GetFiles(Dir + "/Document-1", "*.png").Single());
         Assert.Contains(Enumerable.Range(0, 6000).Select(i => image.GetPixel(i % 200, i / 200)), pixel => pixel.R > 200 && pixel.G < 80);
         Assert.Empty(Directory.GetDirectories(Path.GetTempPath(), "DocuShare.*"));
@@ -103,8 +102,9 @@ public class ConnectorTests
         Assert.Contains("demonstration mode", Assert.Throws<Exception>(() => connector.StartBatch(batch(11, 1))).Message);
         Assert.Contains("demonstration mode", Assert.Throws<Exception>(() => connector.StartBatch(batch(1, 101))).Message);
         ExportConnectorSettings.Instance.ActivationCode = "ABCD-1234";
-        Assert.False(ExportConnectorSettings.Instance.CheckActivated());
+        bool activated = ExportConnectorSettings.Instance.CheckActivated();
         ExportConnectorSettings.Instance.ActivationCode = "";
+        Assert.False(activated);
     }
 
     [Fact]
