@@ -73,7 +73,7 @@ public class ConnectorTests
     }
 
     [Fact]
-    public void StartRelease_refuses_what_the_setup_lacks_or_the_server_has_not()
+    public void Export_refuses_what_the_setup_lacks_or_the_server_has_not()
     {
         foreach (var refusal in new (Action<DocuShareSettings> change, string message)[]
         {
