@@ -70,6 +70,9 @@ public class ConnectorTests
         Bitmap image = new Bitmap(Directory.GetFiles(Dir + "/Document-1", "*.png").Single());
         Assert.Contains(Enumerable.Range(0, 6000).Select(i => image.GetPixel(i % 200, i / 200)), pixel => pixel.R > 200 && pixel.G < 80);
         Assert.Empty(Directory.GetDirectories(Path.GetTempPath(), "DocuShare.*"));
+        DocuShareSettings unmapped = Settings();
+        unmapped.IndexFieldMapping.Clear();
+        Assert.StartsWith("0 Exported 2 documents.", Run("export", unmapped));
     }
 
     [Fact]
