@@ -200,19 +200,18 @@ namespace LannoRen._3
             string exportFilename = TempDirectory.NewShortFileName("." + m_FileTypeConverter.DefaultExtension);
             m_FileTypeConverter.Convert(document, exportFilename);
 
-            string cabinetPath;
+            string documentName;
             try
             {
                 m_IndexFieldValues = new List<string>();
                 for (int i = 0; i < document.IndexDataCount; i++)
                 {
-                    string value = document.GetIndexDataValue(i);
-                    m_IndexFieldValues.Add(value);
+                    m_IndexFieldValues.Add(document.GetIndexDataValue(i));
                 }
                 // The pattern gets the batch name, the time StartBatch ran (shared by every
                 // document in the batch), the document number, its page count, the current time
                 // and the index values in field order.
-                cabinetPath = EvaluateDocumentName.Instance.Evaluate(m_Settings.DocumentName, m_Batch.Name, m_ExportStart, document.Number, document.PageCount, DateTime.Now, m_IndexFieldValues);
+                documentName = EvaluateDocumentName.Instance.Evaluate(m_Settings.DocumentName, m_Batch.Name, m_ExportStart, document.Number, document.PageCount, DateTime.Now, m_IndexFieldValues);
             }
             catch (Exception)
             {
@@ -238,7 +237,7 @@ namespace LannoRen._3
                 }
             }
 
-            m_DocuShare.UploadFile(exportFilename, m_Settings.ExportObjectType, m_Settings.Collection, m_Settings.CollectionId, cabinetPath, indexData, m_Settings.DateFormat);
+            m_DocuShare.UploadFile(exportFilename, m_Settings.ExportObjectType, m_Settings.Collection, m_Settings.CollectionId, documentName, indexData, m_Settings.DateFormat);
         }
 
         /// <summary>
