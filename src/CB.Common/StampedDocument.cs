@@ -17,7 +17,7 @@ namespace CB.Common
 
         public override IEnumerable<IPage> Pages
         {
-            get { return m_Document.Pages.Select(page => (IPage)new StampedPage(page)); }
+            get { return m_Document.Pages.Select(page => new StampedPage(page)); }
         }
 
         private class StampedPage : IPage

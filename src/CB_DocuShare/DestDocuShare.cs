@@ -79,7 +79,7 @@ namespace CB_DocuShare.DocuShare
         // first when the connection is interactive.
         private string Send(string path, byte[] body)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(m_Url, "dsweb/" + path));
+            WebRequest request = WebRequest.Create(new Uri(m_Url, "dsweb/" + path));
             request.Method = null == body ? "GET" : "POST";
             request.Headers["DocuShare-Session"] = m_Session;
             Log(request.Method + " " + request.RequestUri);
